@@ -5,6 +5,7 @@ using System.Globalization;
 using xml=System.Xml;
 
 using Image3D;
+using static Image3D_2.Image3D;
 namespace Image3D_2
 {
 	/// <summary>

@@ -197,6 +197,7 @@ namespace Image3D_2
 
 			// list all files in the directory
 			string[] fileNames = System.IO.Directory.GetFiles(dataDirectory, "*.bmp");
+			Array.Sort(fileNames, StringComparer.Ordinal);
 
 			// if list length  is zero, then there are no files in this directory
 			if (fileNames.Length < 1) {
@@ -209,9 +210,9 @@ namespace Image3D_2
 			fileName = new string[fileNames.Length];
 			for (k=0; k<fileNames.Length; k++) {
 				try {
-					// This keeps only the part after the last backslash. A name without a
-					// backslash gives -1, and Substring(0) then returns the whole string.
-					last = fileNames[k].LastIndexOf('\\');
+					// This keeps only the part after the last directory separator. A name without
+					// one gives -1, and Substring(0) then returns the whole string.
+					last = fileNames[k].LastIndexOf(Path.DirectorySeparatorChar);
 					fileName[k] = fileNames[k].Substring(last+1);
 				}
 				catch {
@@ -222,8 +223,8 @@ namespace Image3D_2
 			// set up progress bar
 			progress.Begin(0, fileNames.Length - 1);
 
-			// Files are read in the order GetFiles returns them, and that order becomes the z
-			// order of the slices.
+			// Files are read in the order of their names, and that order becomes the z order of
+			// the slices.
 			for (k=0; k<fileNames.Length; k++) {
 				// update progress bar
 				progress.StepTo(k);
@@ -317,8 +318,8 @@ namespace Image3D_2
 				return;
 			}
 
-			// Make sure directory ends with a backslash.
-			if (dataDirectory.EndsWith("\\") == false) dataDirectory += "\\";
+			// Make sure directory ends with a directory separator.
+			if (dataDirectory.EndsWith(Path.DirectorySeparatorChar.ToString()) == false) dataDirectory += Path.DirectorySeparatorChar;
 
 			// create necessary objects for unsafe access to the bitmap data
 			Bitmap bmp = new Bitmap(width, height, PixelFormat.Format8bppIndexed);
@@ -1234,6 +1235,80 @@ namespace Image3D_2
 
 
 		/// <summary>
+		/// Rotates volume around the x direction through its centre and writes the result into target
+		/// </summary>
+		/// <param name="angle_deg">Rotation angle in degree</param>
+		/// <param name="target">Volume that receives the rotated volume (may be this volume)</param>
+		public void rotateX(double angle_deg, Volume target) {
+			rotate(1, 2, angle_deg, target);
+		}
+
+
+		/// <summary>
+		/// Rotates volume around the y direction through its centre and writes the result into target
+		/// </summary>
+		/// <param name="angle_deg">Rotation angle in degree</param>
+		/// <param name="target">Volume that receives the rotated volume (may be this volume)</param>
+		public void rotateY(double angle_deg, Volume target) {
+			rotate(2, 0, angle_deg, target);
+		}
+
+
+		/// <summary>
+		/// Rotates volume around the z direction through its centre and writes the result into target
+		/// </summary>
+		/// <param name="angle_deg">Rotation angle in degree</param>
+		/// <param name="target">Volume that receives the rotated volume (may be this volume)</param>
+		public void rotateZ(double angle_deg, Volume target) {
+			rotate(0, 1, angle_deg, target);
+		}
+
+
+		/// <summary>
+		/// Turns the volume in the plane of the axes u and v (0=x, 1=y, 2=z), from u towards v.
+		/// The target keeps the voxel sizes and grows so that it holds the whole turned volume.
+		/// Each target voxel takes the source voxel that contains its centre under the inverse
+		/// turn, and 0 where that lies outside the source.
+		/// </summary>
+		private void rotate(int u, int v, double angle_deg, Volume target) {
+			if (voxel == null) return;
+			double c = Math.Cos(angle_deg*Math.PI/180.0);
+			double s = Math.Sin(angle_deg*Math.PI/180.0);
+			int[] size = {width, height, depth};
+			double[] voxSize = {voxelWidth_cm, voxelHeight_cm, voxelDepth_cm};
+			double sizeU_cm = size[u]*voxSize[u];
+			double sizeV_cm = size[v]*voxSize[v];
+
+			// The turned box spans the projections of both sides; the small offset keeps
+			// rounding noise (cos 90° is not exactly 0) from adding a voxel.
+			int[] newSize = {width, height, depth};
+			newSize[u] = (int) Math.Ceiling((Math.Abs(c)*sizeU_cm + Math.Abs(s)*sizeV_cm)/voxSize[u] - 1.0e-6);
+			newSize[v] = (int) Math.Ceiling((Math.Abs(s)*sizeU_cm + Math.Abs(c)*sizeV_cm)/voxSize[v] - 1.0e-6);
+
+			// The result is built in a temporary volume, because the target may be this volume.
+			Volume tmp = new Volume();
+			tmp.reset(newSize[0], newSize[1], newSize[2], voxelWidth_cm, voxelHeight_cm, voxelDepth_cm);
+			int[] t = new int[3];
+			int[] src = new int[3];
+			for (t[0]=0; t[0]<newSize[0]; t[0]++) {
+				for (t[1]=0; t[1]<newSize[1]; t[1]++) {
+					for (t[2]=0; t[2]<newSize[2]; t[2]++) {
+						// centre of the target voxel relative to the centre of the target
+						double pu = (t[u]+0.5)*voxSize[u] - newSize[u]*voxSize[u]/2;
+						double pv = (t[v]+0.5)*voxSize[v] - newSize[v]*voxSize[v]/2;
+						t.CopyTo(src, 0);
+						src[u] = (int) Math.Floor(( c*pu + s*pv + sizeU_cm/2)/voxSize[u]);
+						src[v] = (int) Math.Floor((-s*pu + c*pv + sizeV_cm/2)/voxSize[v]);
+						if (src[u] >= 0 && src[u] < size[u] && src[v] >= 0 && src[v] < size[v])
+							tmp.setVoxel(t[0], t[1], t[2], getVoxel(src[0], src[1], src[2]));
+					}
+				}
+			}
+			tmp.copyTo(target);
+		}
+
+
+		/// <summary>
 		/// Performs a histogram equalization of the volume data. 
 		/// </summary>
 		public void histogramEqualization() 
@@ -1259,9 +1334,8 @@ namespace Image3D_2
 			for (i=0; i<256; i++) {
 				// Each value is mapped to its cumulative fraction scaled to 0..256. Only values
 				// whose cumulative count equals the total reach 256, and those are clamped to 255.
-				// For example, if 30% of voxels are at or below a value, it maps to 76. The
-				// product cumHisto*256 overflows int above about 8.4 million voxels.
-				normCumHisto[i] = (cumHisto[i] * 256 / voxelCnt);
+				// For example, if 30% of voxels are at or below a value, it maps to 76.
+				normCumHisto[i] = (int) ((long) cumHisto[i] * 256 / voxelCnt);
 				if (normCumHisto[i] >= 256) normCumHisto[i] = 255;
 			}
 

@@ -108,6 +108,13 @@ namespace Image3D_2
 
 		private bool isValidRegion;
 
+		private double distanceX0_cm;
+		private double distanceY0_cm;
+		private double distanceX1_cm;
+		private double distanceY1_cm;
+
+		private bool isValidDistance;
+
 		private double overlayX_cm;
 		private double overlayY_cm;
 		private double overlayZ_cm;
@@ -996,6 +1003,7 @@ namespace Image3D_2
 			// 
 			this.miExit.Index = 6;
 			this.miExit.Text = "Exit";
+			this.miExit.Click += new System.EventHandler(this.miExit_Click);
 			// 
 			// miVolume
 			// 
@@ -1465,6 +1473,7 @@ namespace Image3D_2
 				volume.voxelDepth_cm = dlg.voxelDepth_mm/10;
 				volumeData[currentVolume].description = dlg.description;
 				mainSliceChanged = true;
+				setControls();
 				paintAll();
 			}
 		}
@@ -2135,6 +2144,21 @@ namespace Image3D_2
 			}
 
 			Graphics graph2 = Graphics.FromImage(mainPicture);
+			if(isValidDistance && selectedTool == ToolType.DISTANCE)
+			{
+				double windowX0, windowY0, windowX1, windowY1;
+				getWindowCoord(mainPictureTrans, distanceX0_cm, distanceY0_cm, out windowX0, out windowY0);
+				getWindowCoord(mainPictureTrans, distanceX1_cm, distanceY1_cm, out windowX1, out windowY1);
+				graph2.DrawLine(new Pen(Color.Yellow),
+					(float) windowX0, (float) windowY0, (float) windowX1, (float) windowY1);
+				double distance_cm = Math.Sqrt(
+					(distanceX1_cm-distanceX0_cm)*(distanceX1_cm-distanceX0_cm)
+					+(distanceY1_cm-distanceY0_cm)*(distanceY1_cm-distanceY0_cm));
+				graph2.DrawString(string.Format(numberFormat, "{0:0.00} cm", distance_cm),
+					this.Font,
+					new SolidBrush(Color.White),
+					new PointF((float) windowX1, (float) windowY1));
+			}
 			Pen splinePen = new Pen(Color.Aqua);
 			Pen splinePenSelected = new Pen(Color.Red);
 			SolidBrush splineHandleBrush = new SolidBrush(Color.Aqua);
@@ -2799,6 +2823,18 @@ namespace Image3D_2
 					paintAll();
 				}
 
+				if(selectedTool == ToolType.DISTANCE && mainPictureTrans.isValid)
+				{
+					isValidDistance = true;
+					double x_pix, y_pix;
+					getSliceCoord(
+						mainPictureTrans, e.X, e.Y,
+						out x_pix, out y_pix, out distanceX0_cm, out distanceY0_cm);
+					distanceX1_cm = distanceX0_cm;
+					distanceY1_cm = distanceY0_cm;
+					paintAll();
+				}
+
 				if(selectedTool == ToolType.SPLINE
 					&& mainPictureTrans.isValid) 
 				{
@@ -3027,6 +3063,17 @@ namespace Image3D_2
 								out regionX1_cm, out regionZ1_cm);
 							break;
 					}
+					paintAll();
+				}
+
+				if(selectedTool == ToolType.DISTANCE
+					&& Control.MouseButtons == MouseButtons.Left
+					&& dragInMainPicture)
+				{
+					double x_pix, y_pix;
+					getSliceCoord(
+						mainPictureTrans, e.X, e.Y,
+						out x_pix, out y_pix, out distanceX1_cm, out distanceY1_cm);
 					paintAll();
 				}
 
@@ -3895,7 +3942,15 @@ namespace Image3D_2
 
 		private void miClearVolume_Click(object sender, System.EventArgs e)
 		{
+			volumeData[currentVolume].volume.reset(0, 0, 0);
 			mainSliceChanged = true;
+			setControls();
+			paintAll();
+		}
+
+		private void miExit_Click(object sender, System.EventArgs e)
+		{
+			Close();
 		}
 
 		private void Image3D_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
@@ -3923,7 +3978,11 @@ namespace Image3D_2
 			string fileName = "help.html";
 			try 
 			{
-				System.Diagnostics.Process.Start(fileName);
+				// Mono does not hand a document to the desktop, so it is given to xdg-open there.
+				if(Environment.OSVersion.Platform == PlatformID.Unix)
+					System.Diagnostics.Process.Start("xdg-open", fileName);
+				else
+					System.Diagnostics.Process.Start(fileName);
 			}
 			catch
 			{
