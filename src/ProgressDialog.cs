@@ -1,15 +1,14 @@
 using System;
 using System.Drawing;
 using System.ComponentModel;
-using System.Threading;
 using System.Windows.Forms;
 
 namespace Image3D_2
 {
 	/// <summary>
-	/// Modal progress window for a worker thread. The worker reports through IProgressCallback
-	/// from its own thread; every call is passed on to the dialog's thread, and End closes the
-	/// dialog so that ShowDialog returns.
+	/// Modal progress window for a worker thread that is started once the window is shown. The
+	/// worker reports through IProgressCallback from its own thread; every call is passed on to
+	/// the dialog's thread, and End closes the dialog so that ShowDialog returns.
 	/// </summary>
 	public class ProgressDialog : System.Windows.Forms.Form, IProgressCallback
 	{
@@ -19,10 +18,6 @@ namespace Image3D_2
 
 		private System.ComponentModel.Container components;
 
-		/// <summary>
-		/// Set once the window exists. The worker may report before that and then waits for it.
-		/// </summary>
-		private ManualResetEvent windowCreated = new ManualResetEvent(false);
 		private bool aborting;
 
 		public ProgressDialog (bool canAbort)
@@ -87,16 +82,10 @@ namespace Image3D_2
 			this.ShowInTaskbar = false;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "Please wait...";
-			this.Load += new System.EventHandler(this.ProgressDialog_Load);
 			this.ResumeLayout(false);
 
 		}
 		#endregion
-
-		private void ProgressDialog_Load(object sender, System.EventArgs e)
-		{
-			windowCreated.Set();
-		}
 
 		private void btnCancel_Click(object sender, System.EventArgs e)
 		{
@@ -104,18 +93,9 @@ namespace Image3D_2
 			btnCancel.Enabled = false;
 		}
 
-		/// <summary>
-		/// Runs the method on the dialog's thread, in the order of the calls.
-		/// </summary>
-		private void invoke(MethodInvoker method)
-		{
-			windowCreated.WaitOne();
-			BeginInvoke(method);
-		}
-
 		public void Begin(int minimum, int maximum)
 		{
-			invoke(delegate {
+			BeginInvoke((MethodInvoker) delegate {
 				prgProgress.Minimum = minimum;
 				prgProgress.Maximum = maximum;
 				prgProgress.Value = minimum;
@@ -124,12 +104,12 @@ namespace Image3D_2
 
 		public void Begin()
 		{
-			invoke(delegate { prgProgress.Value = prgProgress.Minimum; });
+			BeginInvoke((MethodInvoker) delegate { prgProgress.Value = prgProgress.Minimum; });
 		}
 
 		public void SetRange(int minimum, int maximum)
 		{
-			invoke(delegate {
+			BeginInvoke((MethodInvoker) delegate {
 				prgProgress.Minimum = minimum;
 				prgProgress.Maximum = maximum;
 			});
@@ -137,19 +117,19 @@ namespace Image3D_2
 
 		public void SetText(string text)
 		{
-			invoke(delegate { labText.Text = text; });
+			BeginInvoke((MethodInvoker) delegate { labText.Text = text; });
 		}
 
 		public void StepTo(int val)
 		{
-			invoke(delegate {
+			BeginInvoke((MethodInvoker) delegate {
 				prgProgress.Value = Math.Max(prgProgress.Minimum, Math.Min(prgProgress.Maximum, val));
 			});
 		}
 
 		public void Increment(int val)
 		{
-			invoke(delegate { prgProgress.Increment(val); });
+			BeginInvoke((MethodInvoker) delegate { prgProgress.Increment(val); });
 		}
 
 		public bool IsAborting
@@ -159,7 +139,7 @@ namespace Image3D_2
 
 		public void End()
 		{
-			invoke(delegate { Close(); });
+			BeginInvoke((MethodInvoker) delegate { Close(); });
 		}
 	}
 }

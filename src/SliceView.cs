@@ -114,13 +114,13 @@ namespace Image3D_2
 		static NumberFormatInfo numberFormat = CultureInfo.InvariantCulture.NumberFormat;
 
 		/// <summary>
-		/// Compares only the description and the fields the current plane type uses, with exact
-		/// double equality. Curves, used, and this view's own isOblique and planeType are not
-		/// compared with v's.
+		/// Compares the description, the plane type, the oblique flag and the fields the plane type
+		/// uses, with exact double equality. Curves and used are not compared with v's.
 		/// </summary>
 		public bool hasSameSettingsAs(SliceView v) {
 			// Check descriptions
 			if (description != v.description) return false;
+			if (planeType != v.planeType || isOblique != v.isOblique) return false;
 			
 			if (isOblique) {
 				switch(planeType) {

@@ -171,10 +171,10 @@ namespace Image3D_2
 
 			// show progress dialog and start load thread
 			ProgressDialog progress = new ProgressDialog(false);
-			// The worker runs on a pool thread while ShowDialog blocks this thread in a modal
-			// loop. loadingOk is therefore read only after the worker has called progress.End and
-			// the dialog has closed.
-			ThreadPool.QueueUserWorkItem(new WaitCallback(loadThread), progress);
+			// The worker starts on a pool thread once the dialog is shown, while ShowDialog blocks
+			// this thread in a modal loop. loadingOk is therefore read only after the worker has
+			// called progress.End and the dialog has closed.
+			progress.Shown += delegate { ThreadPool.QueueUserWorkItem(new WaitCallback(loadThread), progress); };
 			progress.ShowDialog();
 
 			// return error code
@@ -287,7 +287,7 @@ namespace Image3D_2
 			ProgressDialog progress = new ProgressDialog(false);
 			// Uses the same modal pattern as load. savingOk is read after the worker has closed
 			// the dialog.
-			ThreadPool.QueueUserWorkItem(new WaitCallback(saveThread), progress);
+			progress.Shown += delegate { ThreadPool.QueueUserWorkItem(new WaitCallback(saveThread), progress); };
 			progress.ShowDialog();
 
 			// return error code

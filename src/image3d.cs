@@ -329,8 +329,8 @@ namespace Image3D_2
 			scrMainZoom.Value = (int) (zoom*10);
 			labMainZoom.Text = zoom+"    ";
 
-			scrMainHorz.Value = (int) (scrollX*100);
-			scrMainVert.Value = (int) (scrollY*100);
+			scrMainHorz.Value = (int) Math.Round(scrollX*100);
+			scrMainVert.Value = (int) Math.Round(scrollY*100);
 
 			switch(sliceView.planeType)
 			{
@@ -590,6 +590,7 @@ namespace Image3D_2
 			// 
 			// scrMainVert
 			// 
+			this.scrMainVert.LargeChange = 1;
 			this.scrMainVert.Location = new System.Drawing.Point(444, 72);
 			this.scrMainVert.Name = "scrMainVert";
 			this.scrMainVert.Size = new System.Drawing.Size(20, 768);
@@ -598,6 +599,7 @@ namespace Image3D_2
 			// 
 			// scrMainHorz
 			// 
+			this.scrMainHorz.LargeChange = 1;
 			this.scrMainHorz.Location = new System.Drawing.Point(464, 840);
 			this.scrMainHorz.Name = "scrMainHorz";
 			this.scrMainHorz.Size = new System.Drawing.Size(768, 20);

@@ -39,14 +39,37 @@ namespace Image3D.Tests
 		}
 
 		[Fact]
-		public void LoadVolumeOfAFolderWithoutBmpFilesSaysSoAndLoadsNothing()
+		public void LoadFromAFolderWithoutBmpFilesAndSaveIntoARemovedFolderSayWhyAbovePleaseWait()
 		{
 			var texts = new List<string>();
 			main.volumeData[1].directory = dir;
-			Ui.Answer(Ui.Slot(1), Ui.Close(DialogResult.OK), Ui.Message(texts));
+			Ui.Answer(Ui.Slot(1), Ui.Close(DialogResult.OK), AbovePleaseWait(texts));
 			Menu("File", "Load volume");
-			Assert.Equal(new[] { "There are no bmp-files in this folder!" }, texts);
 			Assert.True(main.volumeData[1].volume.isEmpty());
+
+			Show(Sample(3, 3, 2), 0);
+			string removed = main.volumeData[0].directory = Directory.CreateDirectory(Path.Combine(dir, "a")).FullName;
+			Ui.Answer(Ui.Slot(0), form => { Directory.Delete(removed); Ui.Close(DialogResult.OK)(form); },
+				AbovePleaseWait(texts));
+			Menu("File", "Save volume");
+			Assert.Equal(new[] { "There are no bmp-files in this folder!",
+				"The directory '" + removed + "' does not exist." }, texts);
+			Assert.False(Directory.Exists(removed));
+		}
+
+		/// <summary>
+		/// Answers a MessageBox as Ui.Message does, if it opened after the "Please wait..." window,
+		/// and so lies above it.
+		/// </summary>
+		static Action<Form> AbovePleaseWait(List<string> texts)
+		{
+			return form =>
+			{
+				if (Application.OpenForms.Cast<Form>().TakeWhile(f => f != form).Any(f => f is ProgressDialog))
+					Ui.Message(texts)(form);
+				else
+					form.DialogResult = DialogResult.OK;
+			};
 		}
 
 		[Fact]

@@ -216,6 +216,33 @@ namespace Image3D.Tests
 		}
 
 		[Fact]
+		public void StoredViewsOnAnotherPlaneOrTiltAreNotTheSameView()
+		{
+			var yz = new SliceView { planeType = Image3D_2.Image3D.PlaneType.YZ, description = "view B" };
+			var xz = new SliceView { planeType = Image3D_2.Image3D.PlaneType.XZ, description = "view B" };
+			var obliqueYZ = new SliceView { planeType = Image3D_2.Image3D.PlaneType.YZ, isOblique = true, description = "view B" };
+			Assert.False(xz.hasSameSettingsAs(yz));
+			Assert.False(obliqueYZ.hasSameSettingsAs(yz));
+		}
+
+		[Fact]
+		public void MainScrollBarsDraggedToTheirEndsShowTheLastVoxelAndStepPast29()
+		{
+			Show(Sample(40, 40, 1), 0);
+			Ui.Control<VScrollBar>(main, "scrMainZoom").Value = 20;
+			HScrollBar horz = Ui.Control<HScrollBar>(main, "scrMainHorz");
+			VScrollBar vert = Ui.Control<VScrollBar>(main, "scrMainVert");
+			Ui.Drag(horz, new Point(21, horz.Height / 2), new Point(horz.Width + 40, horz.Height / 2));
+			Ui.Drag(vert, new Point(vert.Width / 2, 21), new Point(vert.Width / 2, vert.Height + 40));
+			Assert.Equal(157, MainPixel(Window(3.95, 3.95)).R);
+
+			// 0.29 * 100 is a little less than 29.
+			horz.Value = 28;
+			Ui.ClickAt(horz, new Point(horz.Width - 8, horz.Height / 2));
+			Assert.Equal(29, horz.Value);
+		}
+
+		[Fact]
 		public void TestButtonCutsTheFixedRegionIntoSlot3AndSavesIt()
 		{
 			Volume source = Sample(160, 230, 2);
