@@ -86,6 +86,7 @@ namespace Image3D_2
 					byte col = bitmap.GetPixel(x, y).R;
 					setPixel(x, y, col);
 				}
+			bitmap.Dispose();
 			return true;
 		}
 	}

@@ -127,24 +127,24 @@ namespace Image3D_2
 
 				// t1 is the projection of P onto the chord as a fraction of its length, where 0 is
 				// the left end and 1 the right end.
-				t1 = ( (P.x-leftX)*low.y - (P.y-leftY)*low.x );
-				val1 = ( high.x*low.y - high.y*low.x );
+				t1 = ( (P.x-leftX)*high.y - (P.y-leftY)*high.x );
+				val1 = ( low.x*high.y - low.y*high.x );
 				// A zero-length chord would divide by zero, so the divisor is clamped to 1e-07.
 				if(Math.Abs(val1) < 1e-07)
 					val1 = 1e-07;
 				t1 = t1 / val1;
 
 				if( t1>-1e-07 && t1<1.0000001 )
-				{	t2 = ( (P.x-leftX)*high.y - (P.y-leftY)*high.x );
-					val1 = ( low.x*high.y - low.y*high.x );
+				{	t2 = ( (P.x-leftX)*low.y - (P.y-leftY)*low.x );
+					val1 = ( high.x*low.y - high.y*low.x );
 					if(Math.Abs(val1) < 1e-07)
 						val1 = 1e-07;
 					t2 = Math.Abs(t2 / val1);
 
-					// minDist is not lowered here, so every later chord is compared with the
-					// nearest sample distance, and the last qualifying chord wins.
+					// t2 is the distance from P to the chord; the nearest qualifying chord wins.
 					if(t2 < minDist)
-					{	minPointID = -1;
+					{	minDist = t2;
+						minPointID = -1;
 						minTriangleID = i;
 						minTriangleT = t1;
 					}
@@ -154,8 +154,6 @@ namespace Image3D_2
 				leftY = rightY;
 			}
 
-			// The distance reported is the nearest sample distance even when a chord position is
-			// returned.
 			distance = minDist;
 			// A chord hit resets minPointID, so a chord match takes priority over the nearest
 			// sample.

@@ -176,6 +176,7 @@ namespace Image3D_2
 			// called progress.End and the dialog has closed.
 			progress.Shown += delegate { ThreadPool.QueueUserWorkItem(new WaitCallback(loadThread), progress); };
 			progress.ShowDialog();
+			progress.Dispose();
 
 			// return error code
 			return loadingOk;
@@ -190,6 +191,7 @@ namespace Image3D_2
 			IProgressCallback progress = (IProgressCallback) status;
 			int i, j, k;
 			int last;
+			bool sized = false;
 			Slice sl = new Slice();
 
 			// clear error code
@@ -232,10 +234,9 @@ namespace Image3D_2
 
 				// load a single picture
 				if (sl.loadBitmap(fileNames[k])) {
-					// Only file 0 sizes the volume. If the first file fails to load, reset is
-					// never called for this load, and later files are checked against the previous
-					// dimensions.
-					if (k == 0) {
+					// The first file that loads sizes the volume.
+					if (!sized) {
+						sized = true;
 						// Set up voxel array for the dimensions of the first picture.
 						// We assume that width and height of all pictures are identical,
 						// but we can't know the number of pictures without loading them
@@ -245,7 +246,7 @@ namespace Image3D_2
 
 					// check dimensions
 					if (sl.width != width || sl.height != height) {
-						Image3D.image3D.Cursor = System.Windows.Forms.Cursors.Default;
+						Image3D.image3D.BeginInvoke((System.Windows.Forms.MethodInvoker) delegate { Image3D.image3D.Cursor = System.Windows.Forms.Cursors.Default; });
 						System.Windows.Forms.MessageBox.Show("Error: The dimensions (width x height) are not the same for all single pictures in the directory.");
 						progress.End();
 						return;
@@ -289,6 +290,7 @@ namespace Image3D_2
 			// the dialog.
 			progress.Shown += delegate { ThreadPool.QueueUserWorkItem(new WaitCallback(saveThread), progress); };
 			progress.ShowDialog();
+			progress.Dispose();
 
 			// return error code
 			return savingOk;
@@ -365,12 +367,14 @@ namespace Image3D_2
 				}
 				catch(Exception) {
 					System.Windows.Forms.MessageBox.Show("The file '" + fileName + "' could not be saved.", "Error!");
+					break;
 				}
 			}
 
 			// Clean up
 			bmp.UnlockBits(bmpData);
-			savingOk = true;
+			bmp.Dispose();
+			savingOk = (z == depth);
 			progress.End();
 		}
 
@@ -840,7 +844,7 @@ namespace Image3D_2
 			}
 
 			// compute slice number
-			int sliceNumber = (int) Math.Round(z_cm/voxelDepth_cm);
+			int sliceNumber = Math.Min((int) Math.Round(z_cm/voxelDepth_cm), depth-1);
 
 			// reset slice
 			slice.reset(width, height, voxelWidth_cm, voxelHeight_cm);
@@ -870,7 +874,7 @@ namespace Image3D_2
 			}
 
 			// compute slice number
-			int sliceNumber = (int) Math.Round(x_cm/voxelWidth_cm);
+			int sliceNumber = Math.Min((int) Math.Round(x_cm/voxelWidth_cm), width-1);
 
 			// reset slice
 			slice.reset(depth, height, voxelDepth_cm, voxelHeight_cm);
@@ -901,7 +905,7 @@ namespace Image3D_2
 			}
 
 			// compute slice number
-			int sliceNumber = (int) Math.Round(y_cm/voxelHeight_cm);
+			int sliceNumber = Math.Min((int) Math.Round(y_cm/voxelHeight_cm), height-1);
 
 			// reset slice
 			slice.reset(width, depth, voxelWidth_cm, voxelDepth_cm);
@@ -938,7 +942,7 @@ namespace Image3D_2
 			// the actual plane. This way we can not just compute the most distant image
 			// value, but we have to take only the visible ones.
 			int[,] depthCoord = new int[width, height];
-			int zSlice = (int) Math.Round(z_cm/voxelDepth_cm);
+			int zSlice = Math.Min((int) Math.Round(z_cm/voxelDepth_cm), depth-1);
 
 			// store most distant value
 			for (int i=0; i<slice.width; i++) {
@@ -1025,7 +1029,7 @@ namespace Image3D_2
 			// the actual plane. This way we can not just compute the most distant image
 			// value, but we have to take only the visible ones.
 			int[,] depthCoord = new int[depth, height];
-			int xSlice = (int) Math.Round(x_cm/voxelWidth_cm);
+			int xSlice = Math.Min((int) Math.Round(x_cm/voxelWidth_cm), width-1);
 
 			// store most distant value
 			for (int i=0; i<slice.width; i++) {
@@ -1102,7 +1106,7 @@ namespace Image3D_2
 			// the actual plane. This way we can not just compute the most distant image
 			// value, but we have to take only the visible ones.
 			int[,] depthCoord = new int[width, depth];
-			int ySlice = (int) Math.Round(y_cm/voxelHeight_cm);
+			int ySlice = Math.Min((int) Math.Round(y_cm/voxelHeight_cm), height-1);
 
 			// store most distant value
 			for (int i=0; i<slice.width; i++) {

@@ -1352,11 +1352,11 @@ namespace Image3D_2
 					{
 						double z_cm = minZ_cm + k*target.voxelDepth_cm;
 
-						// A sample at a negative coordinate casts toward zero and could land on
-						// index 0 or -0. The bounds checks send everything outside to the value 0.
-						int basisI = (int) (x_cm/basis.voxelWidth_cm);
-						int basisJ = (int) (y_cm/basis.voxelHeight_cm);
-						int basisK = (int) (z_cm/basis.voxelDepth_cm);
+						// Floor gives a sample at a negative coordinate a negative index. The bounds
+						// checks send everything outside to the value 0.
+						int basisI = (int) Math.Floor(x_cm/basis.voxelWidth_cm);
+						int basisJ = (int) Math.Floor(y_cm/basis.voxelHeight_cm);
+						int basisK = (int) Math.Floor(z_cm/basis.voxelDepth_cm);
 						byte basisVoxel;
 						if(basisI>=0 && basisJ>=0 && basisK>=0
 							&& basisI<basis.width && basisJ<basis.height && basisK<basis.depth)
@@ -1371,9 +1371,9 @@ namespace Image3D_2
 							basisVoxel = 0;
 						}
 
-						int overlayI = (int) ((x_cm-this.overlayX_cm)/overlay.voxelWidth_cm);
-						int overlayJ = (int) ((y_cm-this.overlayY_cm)/overlay.voxelHeight_cm);
-						int overlayK = (int) ((z_cm-this.overlayZ_cm)/overlay.voxelDepth_cm);
+						int overlayI = (int) Math.Floor((x_cm-this.overlayX_cm)/overlay.voxelWidth_cm);
+						int overlayJ = (int) Math.Floor((y_cm-this.overlayY_cm)/overlay.voxelHeight_cm);
+						int overlayK = (int) Math.Floor((z_cm-this.overlayZ_cm)/overlay.voxelDepth_cm);
 						byte overlayVoxel;
 						if(overlayI>=0 && overlayJ>=0 && overlayK>=0
 							&& overlayI<overlay.width && overlayJ<overlay.height && overlayK<overlay.depth)

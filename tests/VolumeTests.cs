@@ -70,5 +70,24 @@ namespace Image3D.Tests
 			new Volume().rotateX(30, volume);
 			Assert.Equal(new[] { 6, 4, 3 }, new[] { volume.width, volume.height, volume.depth });
 		}
+
+		[Fact]
+		public void SlicesAndProjectionsInTheUpperHalfOfTheLastLayerShowThatLayer()
+		{
+			Volume volume = Sample(3, 4, 5);
+			var slice = new Slice();
+			volume.getOrthogonalSliceXY(0.47, slice, 0);
+			Assert.Equal(volume.getVoxel(1, 2, 4), slice.getPixel(1, 2));
+			volume.getOrthogonalProjectionXY(0.47, slice, 0, true);
+			Assert.Equal(volume.getVoxel(1, 2, 4), slice.getPixel(1, 2));
+			volume.getOrthogonalSliceYZ(0.27, slice, 0);
+			Assert.Equal(volume.getVoxel(2, 3, 1), slice.getPixel(1, 3));
+			volume.getOrthogonalProjectionYZ(0.27, slice, 0, true);
+			Assert.Equal(volume.getVoxel(2, 3, 1), slice.getPixel(1, 3));
+			volume.getOrthogonalSliceXZ(0.37, slice, 0);
+			Assert.Equal(volume.getVoxel(2, 3, 4), slice.getPixel(2, 4));
+			volume.getOrthogonalProjectionXZ(0.37, slice, 0, true);
+			Assert.Equal(volume.getVoxel(2, 3, 4), slice.getPixel(2, 4));
+		}
 	}
 }
