@@ -3744,14 +3744,14 @@ namespace Image3D_2
 			VolumeData vd = volumeData[currentVolume];
 			if(lstSliceViews.SelectedItem != null)
 			{
-				int VIteriNumSplin = 0;
+				int numSplines = 0;
 				SliceView sliceView = vd.currSliceView;
 				for(int i=0; i<MAX_SPLINES; i++)
 				{
 					if(sliceView.spline[i].numControlPoints > 0 )
-						VIteriNumSplin ++;
+						numSplines ++;
 				}
-				if(VIteriNumSplin > 0)
+				if(numSplines > 0)
 				{
 					if(MessageBox.Show(
 					"Do you want to keep the splines in the current view ?",
@@ -3761,25 +3761,25 @@ namespace Image3D_2
 						// This keeps the current splines. They are saved, the list view is copied
 						// in, and each saved spline is then placed into a free slot of the new
 						// view. Splines that find no free slot are dropped.
-						SliceView MemberSlice =  new SliceView();
+						SliceView savedSliceView =  new SliceView();
 
-						sliceView.copyTo(MemberSlice);
+						sliceView.copyTo(savedSliceView);
 						((SliceView)(lstSliceViews.SelectedItem)).copyTo(vd.currSliceView);
 						for(int i=0; i<MAX_SPLINES; i++)
 						{
-							if(MemberSlice.spline[i].numControlPoints > 0 )
+							if(savedSliceView.spline[i].numControlPoints > 0 )
 							{
-								int kstr = -1;
+								int freeIndex = -1;
 								for(int j=0; j<MAX_SPLINES; j++)
 								{
 									if(sliceView.spline[j].numControlPoints == 0 )
 									{	
-										kstr = j;
+										freeIndex = j;
 									}
 								}
-								if(kstr != -1)
+								if(freeIndex != -1)
 								{
-									MemberSlice.spline[i].copyTo(sliceView.spline[kstr]);
+									savedSliceView.spline[i].copyTo(sliceView.spline[freeIndex]);
 								}
 							}
 						}
@@ -3869,7 +3869,7 @@ namespace Image3D_2
 			file.WriteAttributeString("xmlns", "http://www.w3.org/2000/svg");
 
 			SliceView sliceView = volumeData[currentVolume].currSliceView;
-			LineStrip2D testLS = null;
+			LineStrip2D lineStrip = null;
 
 			// dashed line pattern length
 			string dashVector = string.Format(
@@ -3880,18 +3880,18 @@ namespace Image3D_2
 			{
 				if(sliceView.spline[idx].numControlPoints > 0) 
 				{
-					testLS = sliceView.spline[idx].toLineStrip2D(100);
+					lineStrip = sliceView.spline[idx].toLineStrip2D(100);
 					string points = "";
-					for(int i=0; i<testLS.numControlPoints; i++)
+					for(int i=0; i<lineStrip.numControlPoints; i++)
 					{
-						Point2D p2 = testLS.getControlPoint(i);
+						Point2D p2 = lineStrip.getControlPoint(i);
 						// Converts centimetres to SVG user units at 37.8 per cm, which is 96 px
 						// per inch divided by 2.54.
 						points += string.Format(
 							numberFormat, "{0:0.000} {1:0.000}",
 							p2.x*37.8, p2.y*37.8);
 
-						if(i<testLS.numControlPoints-1)
+						if(i<lineStrip.numControlPoints-1)
 							points += ", ";
 					}
 
