@@ -168,10 +168,10 @@ namespace Image3D_2
 		private MenuItem menuItem1;
 		private MenuItem miSaveViewData;
 		private MenuItem miLoadViewData;
-		private MenuItem menuItem2;
+		private MenuItem miView;
 		private MenuItem miSaveSplinesTxt;
 		private CheckBox chkShowEdgePicture;
-		private MenuItem menuItem3;
+		private MenuItem miHelp;
 		private MenuItem miHelpKeys;
 		private MenuItem miSaveSplinesSvg;
 		private MenuItem miDashedSpline;
@@ -570,10 +570,10 @@ namespace Image3D_2
 			this.menuItem4 = new System.Windows.Forms.MenuItem();
 			this.miMedianSlice = new System.Windows.Forms.MenuItem();
 			this.miSettings = new System.Windows.Forms.MenuItem();
-			this.menuItem2 = new System.Windows.Forms.MenuItem();
+			this.miView = new System.Windows.Forms.MenuItem();
 			this.miSaveSplinesTxt = new System.Windows.Forms.MenuItem();
 			this.miSaveSplinesSvg = new System.Windows.Forms.MenuItem();
-			this.menuItem3 = new System.Windows.Forms.MenuItem();
+			this.miHelp = new System.Windows.Forms.MenuItem();
 			this.miHelpKeys = new System.Windows.Forms.MenuItem();
 			this.labSeparator = new System.Windows.Forms.Label();
 			this.btnToView = new System.Windows.Forms.Button();
@@ -951,8 +951,8 @@ namespace Image3D_2
 			this.mainMenu1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.miFile,
             this.miVolume,
-            this.menuItem2,
-            this.menuItem3});
+            this.miView,
+            this.miHelp});
 			// 
 			// miFile
 			// 
@@ -1101,13 +1101,13 @@ namespace Image3D_2
 			this.miSettings.Text = "Settings";
 			this.miSettings.Click += new System.EventHandler(this.miSettings_Click);
 			// 
-			// menuItem2
+			// miView
 			// 
-			this.menuItem2.Index = 2;
-			this.menuItem2.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.miView.Index = 2;
+			this.miView.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.miSaveSplinesTxt,
             this.miSaveSplinesSvg});
-			this.menuItem2.Text = "View";
+			this.miView.Text = "View";
 			// 
 			// miSaveSplinesTxt
 			// 
@@ -1121,12 +1121,12 @@ namespace Image3D_2
 			this.miSaveSplinesSvg.Text = "Save splines as svg-file";
 			this.miSaveSplinesSvg.Click += new System.EventHandler(this.miSaveSplinesSvg_Click);
 			// 
-			// menuItem3
+			// miHelp
 			// 
-			this.menuItem3.Index = 3;
-			this.menuItem3.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.miHelp.Index = 3;
+			this.miHelp.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.miHelpKeys});
-			this.menuItem3.Text = "Help";
+			this.miHelp.Text = "Help";
 			// 
 			// miHelpKeys
 			// 
