@@ -137,7 +137,7 @@ namespace Image3D_2
 		{
 			lstSource.Items.Clear();
 			lstTarget.Items.Clear();
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < Image3D.NUM_VOLUMES; i++)
 			{
 				lstSource.Items.Add("#"+i+": "+Image3D.image3D.volumeData[i].description);
 				lstTarget.Items.Add("#"+i+": "+Image3D.image3D.volumeData[i].description);

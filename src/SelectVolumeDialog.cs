@@ -41,11 +41,11 @@ namespace Image3D_2
 
 			// The four rows are built in code rather than by the designer, so their layout lives
 			// here: row i sits at y = 32 + 28*i, e.g. row 3 at 116.
-			rbtnVolume = new RadioButton[4];
-			txtDescription = new TextBox[4];
-			txtDirectory = new TextBox[4];
+			rbtnVolume = new RadioButton[Image3D.NUM_VOLUMES];
+			txtDescription = new TextBox[Image3D.NUM_VOLUMES];
+			txtDirectory = new TextBox[Image3D.NUM_VOLUMES];
 
-			for(int i=0; i<4; i++) {
+			for(int i=0; i<Image3D.NUM_VOLUMES; i++) {
 				rbtnVolume[i] = new RadioButton();
 				rbtnVolume[i].Text = "#" + i;
 				rbtnVolume[i].Location = new Point(12, 32 + i*28);
@@ -171,7 +171,7 @@ namespace Image3D_2
 		{
 			// Every description is written back on OK, not only the selected slot's, so edits to
 			// other rows are kept too.
-			for(int i=0; i<4; i++) {
+			for(int i=0; i<Image3D.NUM_VOLUMES; i++) {
 				Image3D.image3D.volumeData[i].description = txtDescription[i].Text;
 				if (rbtnVolume[i].Checked) {
 					selection = i;
@@ -190,9 +190,9 @@ namespace Image3D_2
 			Text = title;
 			// Clamps before indexing so a bad preset selection cannot throw when the form loads.
 			if (selection < 0) selection = 0;
-			if (selection >= 4) selection = 3;
+			if (selection >= Image3D.NUM_VOLUMES) selection = Image3D.NUM_VOLUMES-1;
 			rbtnVolume[selection].Checked = true;
-			for(int i=0; i<4; i++) {
+			for(int i=0; i<Image3D.NUM_VOLUMES; i++) {
 				txtDescription[i].Text = Image3D.image3D.volumeData[i].description;
 				txtDirectory[i].Text = Image3D.image3D.volumeData[i].directory;
 			}

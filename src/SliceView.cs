@@ -38,12 +38,12 @@ namespace Image3D_2
 
 		public SliceView()
 		{
-			// All three curve arrays hold 32 entries; reset, copyTo and the XML code index them
-			// with a fixed 32.
-			splineName = new string[32];
-			isDashedSpline = new bool[32];
-			spline = new CatmullRomSpline2D[32];
-			for(int i=0; i<32; i++) spline[i] = new CatmullRomSpline2D();
+			// All three curve arrays hold MAX_SPLINES entries; reset, copyTo and the XML code
+			// index them up to MAX_SPLINES.
+			splineName = new string[MAX_SPLINES];
+			isDashedSpline = new bool[MAX_SPLINES];
+			spline = new CatmullRomSpline2D[MAX_SPLINES];
+			for(int i=0; i<MAX_SPLINES; i++) spline[i] = new CatmullRomSpline2D();
 			reset();
 		}
 
@@ -65,7 +65,7 @@ namespace Image3D_2
 			obliqueAngleY_deg = 0.0;
 			obliqueAngleZ_deg = 0.0;
 
-			for(int i=0; i<32; i++) {
+			for(int i=0; i<MAX_SPLINES; i++) {
 				splineName[i] = "";
 				isDashedSpline[i] = false;
 				spline[i].clear();
@@ -217,7 +217,7 @@ namespace Image3D_2
 
 			// Empty curves are skipped, so curve indexes are not kept across a save and load; the
 			// remaining curves are packed to the front.
-			for(int i=0; i<32; i++) {
+			for(int i=0; i<MAX_SPLINES; i++) {
 				if (spline[i].numControlPoints > 0) {
 					w.WriteStartElement("spline");
 					w.WriteAttributeString("name", splineName[i]);
@@ -294,9 +294,9 @@ namespace Image3D_2
 			}
 
 			XmlNodeList nl = root.ChildNodes;
-			// Child nodes fill the curve slots in order, and anything past 32 is ignored. Each
+			// Child nodes fill the curve slots in order, and anything past MAX_SPLINES is ignored. Each
 			// child is cast to XmlElement, so a non-element child such as a comment throws.
-			for(int i=0; i<nl.Count && i<32; i++) {
+			for(int i=0; i<nl.Count && i<MAX_SPLINES; i++) {
 				XmlElement xn = (XmlElement)nl[i];
 				splineName[i] = xn.GetAttribute("name");
 				if (xn.GetAttribute("dashed").ToLower() == "true")
@@ -338,7 +338,7 @@ namespace Image3D_2
 			target.obliqueAngleY_deg = obliqueAngleY_deg;
 			target.obliqueAngleZ_deg = obliqueAngleZ_deg;
 
-			for(int i=0; i<32; i++) {
+			for(int i=0; i<MAX_SPLINES; i++) {
 				target.splineName[i] = splineName[i];
 				target.isDashedSpline[i] = isDashedSpline[i];
 				spline[i].copyTo(target.spline[i]);

@@ -57,10 +57,10 @@ namespace Image3D_2
 			volume = new Volume();
 
 			// store some custom views
-			sliceView = new SliceView[32];
-			// There are always 32 stored view slots, each preallocated so that reset and later
-			// access never see null.
-			for (int i=0; i<32; i++) sliceView[i] = new SliceView();
+			sliceView = new SliceView[Image3D.MAX_SLICE_VIEWS];
+			// There are always MAX_SLICE_VIEWS stored view slots, each preallocated so that reset
+			// and later access never see null.
+			for (int i=0; i<Image3D.MAX_SLICE_VIEWS; i++) sliceView[i] = new SliceView();
 
 			reset();
 		}
