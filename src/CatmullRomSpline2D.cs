@@ -66,7 +66,7 @@ namespace Image3D_2
             }
             for (int i = 0; i < numStripPoints; i++)
             {
-                double uniformParam = (double)i / ((double)numStripPoints - 1.0);
+                double uniformParam = (double)i / (numStripPoints - 1.0);
 
                 // Samples at equal arc-length steps, not equal parameter steps, so the strip
                 // points are evenly spaced along the curve.
@@ -85,7 +85,7 @@ namespace Image3D_2
 			if(i<0) i=0;
 			if(i>=controlPoints.Count)	i=controlPoints.Count-1;
 			// Control points are equally spaced in parameter; point 2 of 5 gives 0.5.
-			return (double)i / (double)(controlPoints.Count-1);
+			return (double)i / (controlPoints.Count-1);
 		}
 		private void calcParams()
 		{	if(controlPoints.Count>=2)

@@ -160,9 +160,7 @@ namespace Image3D_2
 			if(minPointID != -1)
 				return (minPointID) / (locationResolution-1.0);
 			if(minTriangleID != -1)
-			{	dist = (minTriangleID + minTriangleT) / (locationResolution-1.0);
-				return dist;
-			}
+				return (minTriangleID + minTriangleT) / (locationResolution-1.0);
 
 			return 0;
 		}

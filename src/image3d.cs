@@ -236,8 +236,7 @@ namespace Image3D_2
 				volumeData[i].description = "Volume data set "+i.ToString(numberFormat);
 			}
 
-			VolumeData vd = null;
-			vd = volumeData[0];
+			VolumeData vd = volumeData[0];
 			vd.directory = @"C:\Data\Volumes\Set0";
 			vd.volume.voxelDepth_cm = 0.5;
 			vd.volume.voxelWidth_cm = 0.1;
@@ -1738,7 +1737,7 @@ namespace Image3D_2
 
 					// The magnitude is approximated as (|dx| + |dy|) / 2 rather than a square
 					// root, then clamped to a byte.
-					int strength = (int) (1.0*(Math.Abs(dxSum)+Math.Abs(dySum)));
+					int strength = Math.Abs(dxSum)+Math.Abs(dySum);
 					strength /= 2;
 
 					if(strength > 255)
@@ -3090,10 +3089,8 @@ namespace Image3D_2
 					{
 						int mdx = e.X-mxOld;
 						int mdy = e.Y-myOld;
-						double dx_cm = 0;
-						double dy_cm = 0;
-						dx_cm = trans.regionW_cm*mdx/trans.windowW_pix;
-						dy_cm = trans.regionH_cm*mdy/trans.windowH_pix;
+						double dx_cm = trans.regionW_cm*mdx/trans.windowW_pix;
+						double dy_cm = trans.regionH_cm*mdy/trans.windowH_pix;
 						Spline2D spline = sliceView.spline[selectedSpline];
 						for(int i=0; i<spline.numControlPoints; i++)
 						{
@@ -4000,7 +3997,6 @@ namespace Image3D_2
 		/// </summary>
 		private int getMedianSlice(int volumeIndex)
 		{
-			int result = -1;
 			Volume volume = volumeData[volumeIndex].volume;
 			if(volume.isEmpty())
 				return -1;
@@ -4048,9 +4044,7 @@ namespace Image3D_2
 					minSum = diffSum[i];
 				}
 			}
-			result = minIndex;
-
-			return result;
+			return minIndex;
 		}
 
 		private void miMedianSlice_Click(object sender, EventArgs e)
