@@ -87,7 +87,7 @@ namespace Image3D_2
 
 			int i;
 			double val1, leftX, leftY, rightX, rightY, t1, t2, dist;
-			Point2D low = new Point2D();
+			Point2D chord = new Point2D();
 			Point2D thisP;
 
 			// Starting value larger than any expected distance, so the first sample always
@@ -118,25 +118,25 @@ namespace Image3D_2
 				rightX = thisP.x;
 				rightY = thisP.y;
 
-				low.x = rightX - leftX;
-				low.y = rightY - leftY;
-				Point2D high = new Point2D();
-				high.x = low.y;
-				high.y = -low.x;
-				high.normalize();
+				chord.x = rightX - leftX;
+				chord.y = rightY - leftY;
+				Point2D normal = new Point2D();
+				normal.x = chord.y;
+				normal.y = -chord.x;
+				normal.normalize();
 
 				// t1 is the projection of P onto the chord as a fraction of its length, where 0 is
 				// the left end and 1 the right end.
-				t1 = ( (P.x-leftX)*high.y - (P.y-leftY)*high.x );
-				val1 = ( low.x*high.y - low.y*high.x );
+				t1 = ( (P.x-leftX)*normal.y - (P.y-leftY)*normal.x );
+				val1 = ( chord.x*normal.y - chord.y*normal.x );
 				// A zero-length chord would divide by zero, so the divisor is clamped to 1e-07.
 				if(Math.Abs(val1) < 1e-07)
 					val1 = 1e-07;
 				t1 = t1 / val1;
 
 				if( t1>-1e-07 && t1<1.0000001 )
-				{	t2 = ( (P.x-leftX)*low.y - (P.y-leftY)*low.x );
-					val1 = ( high.x*low.y - high.y*low.x );
+				{	t2 = ( (P.x-leftX)*chord.y - (P.y-leftY)*chord.x );
+					val1 = ( normal.x*chord.y - normal.y*chord.x );
 					if(Math.Abs(val1) < 1e-07)
 						val1 = 1e-07;
 					t2 = Math.Abs(t2 / val1);
