@@ -294,8 +294,8 @@ namespace Image3D_2
 			}
 
 			XmlNodeList nl = root.ChildNodes;
-			// Child nodes fill the curve slots in order, and anything past MAX_SPLINES is ignored. Each
-			// child is cast to XmlElement, so a non-element child such as a comment throws.
+			// Child nodes fill the curve slots in order, and anything past MAX_SPLINES is ignored.
+			// Each child is cast to XmlElement, so a non-element child such as a comment throws.
 			for(int i=0; i<nl.Count && i<MAX_SPLINES; i++) {
 				XmlElement xn = (XmlElement)nl[i];
 				splineName[i] = xn.GetAttribute("name");
